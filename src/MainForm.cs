@@ -34,7 +34,7 @@ namespace FenveZa
 		public MainForm()
 		{
 			InitializeComponent();
-			_patchSourcePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().FullName);
+			_patchSourcePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 		}
 
 		private void uxApplyPatchNow_Click(object sender, EventArgs e)
