@@ -65,7 +65,6 @@ namespace FenveZa.Tests
 			if (Directory.Exists(source))
 				Directory.Delete(source, true);
 			Directory.CreateDirectory(Path.Combine(source, "sub"));
-			Directory.CreateDirectory(Path.Combine(install, "sub"));
 			File.WriteAllText(Path.Combine(source, "new.txt"), "new");
 			File.WriteAllText(Path.Combine(source, "older.txt"), "patched");
 			File.WriteAllText(Path.Combine(source, "newer.txt"), "patched");
