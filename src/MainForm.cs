@@ -63,8 +63,8 @@ namespace FenveZa
 				MessageBox.Show(ex.Message, "Sage POS 2015 Hotfix Exception", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				Environment.Exit(0);
 			}
-			// CopyWithOverwriteAllFiles catches and reports its own errors, so this text is also
-			// shown after a copy failure.
+			// CopyWithOverwriteAllFiles reports a failed copy and rethrows it, so this text is shown
+			// only after every file was handled.
 			uxLabelPatchStatus.Text = "Hotfix patching done successfully.";
 			// Hiding the button after success means the hotfix runs at most once per session.
 			uxApplyPatchNow.Enabled = false;
@@ -269,6 +269,7 @@ namespace FenveZa
 			{
 				FileLog(_logFilePath, functionName, "Failed during the process of copying Common Files folder from source folder. \nError: " + ex.ToString());
 				MessageBox.Show("Failed while folder being copied.\n" + ex.ToString());
+				throw;
 			}
 		}
 
@@ -322,15 +323,17 @@ namespace FenveZa
 			string subKeyChecking = regSubKeyParentPath.TrimEnd('\\') + @"\" + regSubKeyName;
 			string functionName = "DeleteRegistryKey";
 			FileLog(_logFilePath, functionName, "Delete registry subkey path: " + subKeyChecking);
-			RegistryKey r = Registry.LocalMachine.OpenSubKey(regSubKeyParentPath, true);
-			RegistryKey subKeyExists = Registry.LocalMachine.OpenSubKey(subKeyChecking);
-			if (subKeyExists != null)
+			using (RegistryKey r = Registry.LocalMachine.OpenSubKey(regSubKeyParentPath, true))
+			using (RegistryKey subKeyExists = Registry.LocalMachine.OpenSubKey(subKeyChecking))
 			{
-				r.DeleteSubKeyTree(regSubKeyName);
-			}
-			else
-			{
-				FileLog(_logFilePath, functionName, string.Format("Old premise app registry key {0} not found, no registry deletion done.", subKeyChecking));
+				if (subKeyExists != null)
+				{
+					r.DeleteSubKeyTree(regSubKeyName);
+				}
+				else
+				{
+					FileLog(_logFilePath, functionName, string.Format("Old premise app registry key {0} not found, no registry deletion done.", subKeyChecking));
+				}
 			}
 
 			return true;

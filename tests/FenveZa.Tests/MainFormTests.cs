@@ -93,5 +93,31 @@ namespace FenveZa.Tests
 				Assert.False(form.Controls["uxApplyPatchNow"].Visible);
 			}
 		}
+
+		[Fact]
+		public void FailedCopyIsReportedAndRethrown()
+		{
+			string source = NewTempFolder();
+			File.WriteAllText(Path.Combine(source, "new.txt"), "new");
+			MethodInfo copy = typeof(MainForm).GetMethod("CopyWithOverwriteAllFiles", BindingFlags.NonPublic | BindingFlags.Instance);
+			using (MainForm form = new MainForm())
+			using (Timer closeMessage = new Timer { Interval = 200 })
+			{
+				form.Show();
+				int messages = 0;
+				closeMessage.Tick += (s, e) =>
+				{
+					foreach (Form message in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+					{
+						messages++;
+						message.Close();
+					}
+				};
+				closeMessage.Start();
+				TargetInvocationException ex = Assert.Throws<TargetInvocationException>(() => copy.Invoke(form, new object[] { source, Path.Combine(source, "missing") }));
+				Assert.IsAssignableFrom<IOException>(ex.InnerException);
+				Assert.Equal(1, messages);
+			}
+		}
 	}
 }
