@@ -100,7 +100,6 @@ namespace FenveZa
 					}
 					else
 					{
-						FileInfo logFile = new FileInfo(logFilePath);
 						// Append mode creates the file when it does not exist yet.
 						StreamWriter s = new StreamWriter(logFilePath, appendLog);
 
@@ -129,7 +128,7 @@ namespace FenveZa
 			string functionName = "CopyCommonFiles";
 			try
 			{
-				string CommonFilesSourceFolder = (Path.Combine(_commonProgramFilesPath, _commonFilesFolderFromPatchZip));
+				string CommonFilesSourceFolder = Path.Combine(_commonProgramFilesPath, _commonFilesFolderFromPatchZip);
 				FileLog(_logFilePath, functionName, "Common Files Source Path: " + CommonFilesSourceFolder);
 				string targetCommonFilesSourceFolder = "";
 				if (Directory.Exists(CommonFilesSourceFolder))
